@@ -134,9 +134,6 @@ namespace bilmp {
 
 
                 progressBar1.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Action(delegate() { progressBar1.Value = Math.Abs(horizonal_motor_speed / 50); }));
-                // This extra "mb" is written after the speed command on every back press, so the
-                // device receives two commands per click.
-                port.Write("m" + UART_BACKWARD);
             }
         }
 
@@ -195,9 +192,6 @@ namespace bilmp {
                     port.Write("m" + UART_DOWN + (-vertical_motor_speed / 1000));
                 }
                 progressBar2.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Action(delegate() { progressBar2.Value = Math.Abs(vertical_motor_speed / 50); }));
-                // This extra "md" is written after the speed command on every down press, so the
-                // device receives two commands per click.
-                port.Write("m" + UART_DOWN);
             }
         }
 
