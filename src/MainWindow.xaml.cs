@@ -12,7 +12,7 @@ namespace bilmp {
     /// </summary>
     public partial class MainWindow : Window {
         int vertical_motor_speed = 0;
-        int horizonal_motor_speed = 0;
+        int horizontal_motor_speed = 0;
         public const char UART_FORWARD = 'f';
         public const char UART_BACKWARD = 'b';
         public const char UART_LEFT = 'l';
@@ -83,57 +83,57 @@ namespace bilmp {
         private void forward_button_Click(object sender, RoutedEventArgs e) {
             // The speed moves in steps of 1000 and stays within -5000..5000, which maps to the
             // step digits 0 through 5.
-            if (horizonal_motor_speed < 5000) {
-                horizonal_motor_speed = horizonal_motor_speed + 1000;
+            if (horizontal_motor_speed < 5000) {
+                horizontal_motor_speed = horizontal_motor_speed + 1000;
 
                 //Show stationary, forward, or reverse direction depending of the horizontal_motor_speed
-                if(horizonal_motor_speed == 0)
+                if(horizontal_motor_speed == 0)
                 {
                     HorizontalDirectionText.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Action(delegate() { HorizontalDirectionText.Text = "Stationary"; }));
                     // The byte after the direction letter is the step count, speed / 1000, so 3000
                     // sends "mf3".
-                    port.Write("m" + UART_FORWARD + (horizonal_motor_speed/1000));
+                    port.Write("m" + UART_FORWARD + (horizontal_motor_speed/1000));
                 }
-                else if(horizonal_motor_speed > 0){
+                else if(horizontal_motor_speed > 0){
                     HorizontalDirectionText.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Action(delegate() { HorizontalDirectionText.Text = "Forward"; }));
-                    port.Write("m" + UART_FORWARD + (horizonal_motor_speed/1000));
+                    port.Write("m" + UART_FORWARD + (horizontal_motor_speed/1000));
                 }
                 else{
                     HorizontalDirectionText.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Action(delegate() { HorizontalDirectionText.Text = "Reverse"; }));
                     // Negative speed is negated before dividing so the step count stays positive:
                     // -2000 sends "mb2".
-                    port.Write("m" + UART_BACKWARD + (-horizonal_motor_speed/1000));
+                    port.Write("m" + UART_BACKWARD + (-horizontal_motor_speed/1000));
                 }
             
                 // The bar shows the magnitude divided by 50: a speed of -3000 gives 60 and the top
                 // step of 5000 gives 100.
-                progressBar1.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Action(delegate() { progressBar1.Value = Math.Abs(horizonal_motor_speed / 50); }));
+                progressBar1.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Action(delegate() { progressBar1.Value = Math.Abs(horizontal_motor_speed / 50); }));
             }
         }
 
         private void back_button_Click(object sender, RoutedEventArgs e) {
-            if (horizonal_motor_speed > -5000) {
-                horizonal_motor_speed = horizonal_motor_speed - 1000;
+            if (horizontal_motor_speed > -5000) {
+                horizontal_motor_speed = horizontal_motor_speed - 1000;
 
                 //Show stationary, forward, or reverse direction depending of the horizontal_motor_speed
-                if (horizonal_motor_speed == 0)
+                if (horizontal_motor_speed == 0)
                 {
                     HorizontalDirectionText.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Action(delegate() { HorizontalDirectionText.Text = "Stationary"; }));
                     // At zero speed the direction letter is still the forward one, so the stop
                     // command is "mf0".
-                    port.Write("m" + UART_FORWARD + (horizonal_motor_speed/1000));
+                    port.Write("m" + UART_FORWARD + (horizontal_motor_speed/1000));
                 }
-                else if (horizonal_motor_speed > 0){
+                else if (horizontal_motor_speed > 0){
                     HorizontalDirectionText.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Action(delegate() { HorizontalDirectionText.Text = "Forward"; }));
-                    port.Write("m" + UART_FORWARD + (horizonal_motor_speed/1000));
+                    port.Write("m" + UART_FORWARD + (horizontal_motor_speed/1000));
                 }
                 else{
                     HorizontalDirectionText.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Action(delegate() { HorizontalDirectionText.Text = "Reverse"; }));
-                    port.Write("m" + UART_BACKWARD + (-horizonal_motor_speed/1000));
+                    port.Write("m" + UART_BACKWARD + (-horizontal_motor_speed/1000));
                 }
 
 
-                progressBar1.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Action(delegate() { progressBar1.Value = Math.Abs(horizonal_motor_speed / 50); }));
+                progressBar1.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Action(delegate() { progressBar1.Value = Math.Abs(horizontal_motor_speed / 50); }));
             }
         }
 
@@ -204,7 +204,7 @@ namespace bilmp {
             progressBar2.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate() { progressBar2.Value = 0; }));
             HorizontalDirectionText.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate() { HorizontalDirectionText.Text = "Stationary"; }));
             VerticalDirectionText.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate() { VerticalDirectionText.Text = "Stationary"; }));
-            horizonal_motor_speed = 0;
+            horizontal_motor_speed = 0;
             vertical_motor_speed = 0;
             // "mz" clears the motors on the device side; the local speeds were set to zero above
             // so the two stay in step.
